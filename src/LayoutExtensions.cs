@@ -9,12 +9,12 @@ using static LorbeRen.Unity.Tracer;
 /// <summary>
 /// Finds layouts by their saved names.
 /// </summary>
-internal class LayoutExtensions
+internal static class LayoutExtensions
 {
     /// <summary>
     /// Get a layout by its name, or the default layout if no layout has that name.
     /// </summary>
-    public static Layout GetLayoutByName(string name)
+    public static Layout GetLayoutByName(this string name)
     {
         using (new Function(name))
         {

@@ -230,7 +230,7 @@ namespace PelroTix.Language
                 PelroTixTarget.Trinnov => Locale.Active.Trinnov,
                 PelroTixTarget.MeasurementData => Locale.Active.MeasurementData,
                 PelroTixTarget.SpeakerResponse => Locale.Active.SpeakerResponse,
-                PelroTixTarget.Mbm => Locale.Active.MBM,
+                PelroTixTarget.MobileMeasurement => Locale.Active.MBM,
                 _ => target switch
                 {
                     Cavern.Format.FilterSet.FilterSetTarget.Generic => Locale.Active.Generic,

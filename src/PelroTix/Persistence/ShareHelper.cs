@@ -7,7 +7,7 @@ using PelroTix.UI;
 using PelroTix.UI.Helpers;
 using UnityEngine;
 using LorbeRen.Unity;
-using LorbeRen.Unity.Tracer;
+using static LorbeRen.Unity.Tracer;
 
 namespace PelroTix.Persistence
 {

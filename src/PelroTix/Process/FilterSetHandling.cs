@@ -86,7 +86,7 @@ namespace PelroTix.Process
             {
                 // For a self-calibrating target in global mix mode, the alignment is reported as
                 // the global target instead of per speaker.
-                var name = target.selfCalibrating && mode == FilterGenerationMode.GlobalMixWithWrite ?
+                var name = target.selfCalibrating && mode == FilterGenerationMode.trueGlobal ?
                     Locale.Active.GlobalTarget : GetDisplayName(roomCurves[channel].Channel,
                     channel, Locale.Active);
                 progress.progressText = string.Format(Locale.Active.AligningChannel, channel + 1,

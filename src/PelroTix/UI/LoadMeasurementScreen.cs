@@ -79,7 +79,7 @@ namespace PelroTix.UI
             string saveFilePath = Path.Combine(Application.persistentDataPath, "backup.mbm");
             // saveFilePath is already absolute, so Path.Combine returns it unchanged.
             MeasurementFile.Save(generators, Path.Combine(Application.persistentDataPath, saveFilePath));
-            ShareHelper.Share("backup.mbm");
+            ShareHelper.Share(saveFilePath);
         }
 
         internal override void OnSlideIn()

@@ -225,8 +225,8 @@ namespace PelroTix.UI
 
             if (channels == null)
                 channels = LayoutExtensions.GetLayoutByName(PlayerPrefs.GetString("layout", string.Empty)).Channels;
-            measurement = new RecoverableMeasurement(channels.Length);
-            if (measurement.Status != RecoverableStatus.NotFound)
+            measurement = new RecoverableMeasurement(channels.Length, false);
+            if (measurement.Status != RecoverableMeasurement.RecoveryStatus.NoRecovery)
                 Slideshow.Instance.Error(measurement.StatusText);
             OnNextChannel();
             measurementDelay.isOn = PlayerPrefs.GetInt("s001", 1) != 0;

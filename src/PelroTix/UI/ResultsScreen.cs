@@ -4,7 +4,6 @@ using SimpleFileBrowser;
 using UnityEngine;
 using UnityEngine.UI;
 using Cavern.Format.FilterSet;
-using Cavern.Format.Renderers;
 using Cavern.QuickEQ.Equalization;
 using Cavern.Utilities;
 using static LorbeRen.Unity.Tracer;
@@ -219,7 +218,7 @@ namespace PelroTix.UI
         public void OnSaveCurveImage()
         {
             using Function f = new Function();
-            StartCoroutine(SaveFilePath);
+            StartCoroutine(ShareHelper.ShareCurve(roomCurve, SaveFilePath));
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace PelroTix.UI
         /// </summary>
         /// <param name="onEnter">Action to perform when the user presses Enter</param>
         /// <param name="navigationLoop">The fields in the order to navigate to with Tab</param>
-        protected void SetupTabbing(Action onEnter, GameObject[] navigationLoop)
+        protected void SetupTabbing(Action onEnter, params GameObject[] navigationLoop)
         {
             // Only the screen that set up tabbing last handles keys, even if other screens are
             // still active.
