@@ -56,7 +56,25 @@ namespace PelroTix
         public UserHandlingResult ProcessOnServer(string username, string password)
         {
             using Function f = new Function(Channel);
-            return UserHandlingResult.ConnectionError;
+            static string ToLines(Equalizer curve) => string.Join("\n", curve.Bands.Select(band =>
+                band.Frequency.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " +
+                band.Gain.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+            UserHandlingResult result = UserHandling.Request("process.php", new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["email"] = username,
+                ["password"] = password,
+                ["channel"] = Channel.ToString(),
+                ["nearField"] = ToLines(NearField),
+                ["mainListeningPoint"] = ToLines(MainListeningPoint)
+            }, out string answer);
+            if (result != UserHandlingResult.OK)
+                return result;
+            // The answer after the result line is the correction as "freq gain" lines.
+            Equalizer filter = EQGenerator.FromCalibration(answer);
+            if (filter.Bands.Count == 0)
+                return UserHandlingResult.ResultCorruption;
+            Filter = filter;
+            return result;
         }
     }
 

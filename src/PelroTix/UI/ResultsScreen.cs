@@ -177,7 +177,7 @@ namespace PelroTix.UI
                             if (clearPrefix)
                             {
                                 string[] targetFile = Directory.GetFiles(targetFolder);
-                                int start = Locale.Active.ChannelFilePrefix.Length;
+                                int start = Locale.Active.ChannelFilePrefix.Length + 1;
                                 for (int i = 0; i < targetFile.Length; i++)
                                 {
                                     string path = Path.GetFileName(targetFile[i]);
