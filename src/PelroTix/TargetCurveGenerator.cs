@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Cavern.Channels;
 using Cavern.QuickEQ.Equalization;
@@ -56,16 +57,13 @@ namespace PelroTix
         public UserHandlingResult ProcessOnServer(string username, string password)
         {
             using Function f = new Function(Channel);
-            static string ToLines(Equalizer curve) => string.Join("\n", curve.Bands.Select(band =>
-                band.Frequency.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " +
-                band.Gain.ToString(System.Globalization.CultureInfo.InvariantCulture)));
-            UserHandlingResult result = UserHandling.Request("process.php", new System.Collections.Generic.Dictionary<string, string>
+            UserHandlingResult result = UserHandling.Request("process.php", new Dictionary<string, string>
             {
                 ["email"] = username,
                 ["password"] = password,
                 ["channel"] = Channel.ToString(),
-                ["nearField"] = ToLines(NearField),
-                ["mainListeningPoint"] = ToLines(MainListeningPoint)
+                ["nearField"] = NearField.ExportToText(),
+                ["mainListeningPoint"] = MainListeningPoint.ExportToText()
             }, out string answer);
             if (result != UserHandlingResult.OK)
                 return result;
