@@ -58,8 +58,10 @@ namespace PelroTix.Persistence
 
         static void Append(StringBuilder result, Equalizer curve)
         {
-            result.AppendLine(curve.Bands.Count.ToString());
-            foreach (Band band in curve.Bands)
+            // A curve an unfinished measurement doesn't have is saved with no bands
+            IReadOnlyList<Band> bands = curve?.Bands ?? new Band[0];
+            result.AppendLine(bands.Count.ToString());
+            foreach (Band band in bands)
                 result.AppendLine(band.Frequency.ToString(CultureInfo.InvariantCulture) + ' ' + band.Gain.ToString(CultureInfo.InvariantCulture));
         }
 

@@ -166,6 +166,7 @@ namespace PelroTix.Persistence
             // the final listening-point step, so Store can write again.
             if (Channel == nearField.Length && !loading)
             {
+                --Channel;
                 NearField = false;
                 Done = false;
             }
