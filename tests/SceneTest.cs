@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Threading;
+using Cavern.Format;
+using Cavern.Input;
+using PelroTix.Example;
+using PelroTix.Models;
+using PelroTix.ServerStandIn;
+using PelroTix.UI;
+using SimpleFileBrowser;
+using UnityEngine;
+using Xunit;
+
+namespace PelroTix.Tests
+{
+    /// <summary>
+    /// Runs the app as the example builds it, with a microphone folder, a data folder and the server stand-in,
+    /// driven by the example's own commands.
+    /// </summary>
+    [Collection("UserHandling")]
+    public abstract class SceneTest : IDisposable
+    {
+        protected const string email = "user@example.com", password = "secret1", serial = "7001234";
+        protected readonly string folder = Directory.CreateTempSubdirectory("pelrotix-scene").FullName;
+        protected readonly string data, export;
+        protected readonly Server server;
+        protected readonly Scene scene;
+        protected readonly StringWriter output = new StringWriter();
+        readonly Commands commands;
+        readonly Layout[] layouts = Layout.Layouts;
+        readonly Layout defaultLayout = Layout.DefaultLayout;
+
+        protected SceneTest(bool stereoOnly = false)
+        {
+            string accounts = Directory.CreateDirectory(Path.Combine(folder, "server", "umik")).Parent.FullName, mics = Path.Combine(folder, "mics");
+            File.WriteAllText(Path.Combine(accounts, "accounts.txt"), $"{email} {password}\n");
+            File.WriteAllText(Path.Combine(accounts, "umik", serial + ".txt"), "\"Sens Factor =-1.2dB, SERNO: 7001234\"\n20 -1.5\n1000 0\n20000 2.25\n");
+            var random = new Random(1);
+            float[] noise = new float[48000 * 2];
+            for (int i = 0; i < noise.Length; i++)
+                noise[i] = (float)(random.NextDouble() - .5) * .2f;
+            Directory.CreateDirectory(mics);
+            WaveFile.Write(Path.Combine(mics, "noise.wav"), noise, 1, 48000);
+            export = Directory.CreateDirectory(Path.Combine(folder, "export")).FullName;
+            data = Path.Combine(folder, "data");
+
+            server = new Server(0, accounts);
+            server.Start();
+            Host.Reset();
+            Host.DataPath = data;
+            Host.SetScreenSize(1080, 1920);
+            MultiplatformMicrophone.Folder = mics;
+            scene = Scene.Build(server.Root, stereoOnly);
+            commands = new Commands(scene, output);
+            commands.Frames(3);
+        }
+
+        public void Dispose()
+        {
+            if (FileBrowser.IsOpen)
+                FileBrowser.Cancel();
+            Host.Reset();
+            server.Stop();
+            Layout.Layouts = layouts;
+            Layout.DefaultLayout = defaultLayout;
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// Runs commands, failing on a command the app refused or a fault.
+        /// </summary>
+        protected void Run(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                int start = output.GetStringBuilder().Length;
+                commands.Run(line);
+                string printed = output.ToString()[start..];
+                Assert.False(printed.Contains("error:") || printed.Contains("exception:"), line + ": " + printed);
+            }
+        }
+
+        /// <summary>
+        /// Runs frames until a condition holds, for 10 seconds at most, so the background work goes on.
+        /// </summary>
+        protected void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 5000 && !condition(); i++)
+            {
+                Host.Frame(1 / 30f);
+                Thread.Sleep(2);
+            }
+            Assert.True(condition(), output.ToString());
+        }
+
+        /// <summary>
+        /// The text of the open message dialog, or null.
+        /// </summary>
+        protected string Dialog => scene.Dialog.gameObject.activeSelf ? scene.Dialog.message.text : null;
+
+        /// <summary>
+        /// Logs in from the welcome screen and opens the layout selection.
+        /// </summary>
+        protected void LogIn() => Run("click WelcomeScreen.OnNext", $"set LoginScreen.username {email}", $"set LoginScreen.password {password}",
+            "click LoginScreen.OnLogin", "wait 1", "click GettingStartedScreen.Continue");
+
+        /// <summary>
+        /// Measures every channel of the measurement screen without the delay and waits for the processed results.
+        /// </summary>
+        protected void MeasureAll()
+        {
+            Run("set MeasurementScreen.measurementDelay false");
+            while (scene.Current == scene.Measurement)
+            {
+                Run("click MeasurementScreen.OnStartMeasurement");
+                WaitFor(() => scene.Measurement.afterChannelPanel.gameObject.activeInHierarchy);
+                Run("click MeasurementScreen.OnContinue");
+                WaitFor(() => scene.Current != scene.Measurement || scene.Measurement.startMeasurement.activeInHierarchy);
+            }
+        }
+
+        /// <summary>
+        /// Logs in, measures a stereo system with the ACM-1 calibration and opens its results.
+        /// </summary>
+        protected void MeasureStereo()
+        {
+            LogIn();
+            Run("set SelectLayoutScreen.layouts Stereo", "click SelectLayoutScreen.OnNext", "set SelectMicrophoneScreen.microphones noise",
+                "click SelectMicrophoneScreen.LoadACMCalibration", "click SelectMicrophoneScreen.OnNextSlide");
+            MeasureAll();
+            Assert.Same(scene.Results, scene.Current);
+        }
+    }
+}
