@@ -101,8 +101,13 @@ namespace PelroTix.Tests
         /// <summary>
         /// Logs in from the welcome screen and opens the layout selection.
         /// </summary>
-        protected void LogIn() => Run("click WelcomeScreen.OnNext", $"set LoginScreen.username {email}", $"set LoginScreen.password {password}",
-            "click LoginScreen.OnLogin", "wait 1", "click GettingStartedScreen.Continue");
+        protected void LogIn()
+        {
+            Run("click WelcomeScreen.OnNext", $"set LoginScreen.username {email}", $"set LoginScreen.password {password}",
+                "click LoginScreen.OnLogin");
+            WaitFor(() => scene.Current == scene.GettingStarted);
+            Run("click GettingStartedScreen.Continue");
+        }
 
         /// <summary>
         /// Measures every channel of the measurement screen without the delay and waits for the processed results.

@@ -111,9 +111,13 @@ namespace PelroTix
             }).ToArray();
 
         /// <summary>
-        /// The RMS average of the base layer's curves at the main listening point.
+        /// The RMS average of the base layer's curves at the main listening point, leveled to 0 dB in 200–2000 Hz.
         /// </summary>
-        public static Equalizer GetRoomAverage(this TargetCurveGenerator[] roomCurves) =>
-            EQGenerator.AverageRMS(roomCurves.GetBaseLayer().Select(x => x.MainListeningPoint).ToArray());
+        public static Equalizer GetRoomAverage(this TargetCurveGenerator[] roomCurves)
+        {
+            Equalizer average = EQGenerator.AverageRMS(roomCurves.GetBaseLayer().Select(x => x.MainListeningPoint).ToArray());
+            average.Offset(-average.GetAverageLevel(200, 2000));
+            return average;
+        }
     }
 }

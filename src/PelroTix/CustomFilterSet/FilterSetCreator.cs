@@ -183,7 +183,8 @@ namespace PelroTix.CustomFilterSet
             }
             // The level of a channel at the listening position with its correction applied, in the leveling range
             // (the LFE doesn't play there: its own range is used)
-            double roomLevel = roomCurves.GetRoomAverage().GetAverageLevel(levelStart, levelEnd);
+            double roomLevel = EQGenerator.AverageRMS(roomCurves.GetBaseLayer().Select(x => x.MainListeningPoint).ToArray())
+                .GetAverageLevel(levelStart, levelEnd);
             double Level(int channel)
             {
                 (double start, double end) = roomCurves[channel].Channel == ReferenceChannel.ScreenLFE ? (lfeStart, lfeEnd) : (levelStart, levelEnd);
