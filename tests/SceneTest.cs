@@ -110,6 +110,15 @@ namespace PelroTix.Tests
         }
 
         /// <summary>
+        /// Measures the step on show.
+        /// </summary>
+        protected void Measure()
+        {
+            Run("click MeasurementScreen.OnStartMeasurement");
+            WaitFor(() => scene.Measurement.afterChannelPanel.gameObject.activeInHierarchy);
+        }
+
+        /// <summary>
         /// Measures every channel of the measurement screen without the delay and waits for the processed results.
         /// </summary>
         protected void MeasureAll()
@@ -117,8 +126,7 @@ namespace PelroTix.Tests
             Run("set MeasurementScreen.measurementDelay false");
             while (scene.Current == scene.Measurement)
             {
-                Run("click MeasurementScreen.OnStartMeasurement");
-                WaitFor(() => scene.Measurement.afterChannelPanel.gameObject.activeInHierarchy);
+                Measure();
                 Run("click MeasurementScreen.OnContinue");
                 WaitFor(() => scene.Current != scene.Measurement || scene.Measurement.startMeasurement.activeInHierarchy);
             }
