@@ -29,7 +29,6 @@ namespace UnityEngine
     /// <summary>An operation that is already done: a completed handler runs as soon as it is added.</summary>
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone => true;
         public float progress => 1;
 
         public event Action<AsyncOperation> completed
@@ -110,18 +109,6 @@ namespace UnityEngine
         {
             lock (sync)
                 return Values.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            lock (sync)
-                Values.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            lock (sync)
-                Values.Clear();
         }
 
         public static void Save()

@@ -150,8 +150,6 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime => time;
-        public static float unscaledDeltaTime => deltaTime;
         public static int frameCount { get; private set; }
 
         /// <summary>A negative delta resets the clock.</summary>
@@ -188,7 +186,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Error.WriteLine(message);
-        public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogException(Exception exception) => Console.Error.WriteLine(exception);
     }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the canvas and the UI components. Value setters raise onValueChanged only
-// when the value changes; the SetXWithoutNotify methods never do. Nothing is drawn.
+// when the value changes. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -99,7 +99,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetIsOnWithoutNotify(bool value) => this.value = value;
     }
 
     /// <summary>The value stays within <see cref="minValue"/> and <see cref="maxValue"/>, rounded if <see cref="wholeNumbers"/>.</summary>
@@ -146,7 +145,6 @@ namespace UnityEngine.UI
             set => Set(value, true);
         }
 
-        public void SetValueWithoutNotify(float input) => Set(input, false);
 
         void Set(float input, bool notify)
         {
@@ -180,7 +178,6 @@ namespace UnityEngine.UI
             set => Set(value, true);
         }
 
-        public void SetValueWithoutNotify(int input) => Set(input, false);
 
         void Set(int input, bool notify)
         {
