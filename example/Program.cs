@@ -140,7 +140,8 @@ public class Commands
                     if (rest.Length == 0)
                         throw new CommandException("pick which path?");
                     RequireFileDialog();
-                    FileBrowser.Answer(Path.GetFullPath(rest));
+                    if (!FileBrowser.Answer(Path.GetFullPath(rest)))
+                        throw new CommandException($"the file dialog offers no such file: {rest}");
                     break;
                 case "cancel":
                     RequireFileDialog();
@@ -305,9 +306,11 @@ public class Commands
         button.onClick.Invoke();
     }
 
-    /// <summary>An open dialog covers the screen: only its own buttons take clicks.</summary>
+    /// <summary>An open dialog covers the screen: only its own buttons take clicks. A part of another screen is off screen.</summary>
     void Modal(Component target)
     {
+        if (target.GetComponentInParent<Slide>(true) is Slide slide && slide != scene.Current)
+            throw new CommandException($"{slide.name} is not on screen");
         if (FileBrowser.IsOpen)
             throw new CommandException("the file dialog is open: pick a path or cancel");
         if (scene.Dialog && scene.Dialog.gameObject.activeSelf && target.GetComponentInParent<ErrorDialog>(true) != scene.Dialog)

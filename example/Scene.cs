@@ -222,7 +222,7 @@ public class Scene
 
     void MakeLayoutScreens()
     {
-        Videos(GettingStarted, Welcome, SelectLayout, "Getting started");
+        Videos(GettingStarted, Welcome, SelectLayout, "Getting started", "Placing the microphone");
 
         SelectLayoutScreen s = SelectLayout;
         s.previousScreen = GettingStarted; s.customLayoutScreen = CustomLayout;
@@ -358,6 +358,7 @@ public class Scene
         r.measurementScreen = Measurement; r.genericExportScreen = GenericExport; r.howToScreen = HowTo; r.canvas = Canvas;
         r.singleFileResult = SingleResult; r.progress = Progress; r.rtaScreen = Rta;
         r.roomCurve = Graph(r, "roomCurve", 1);
+        r.roomCurve.peak = 20; // As set in the inspector: the room average, leveled to 0 dB, is drawn from +20 to -30 dB
         r.mode = Add<FilteringModeSelector>(N(r, "mode"), r.transform);
         Image Pressed(Button b) => Part("Pressed", b.transform).AddComponent<Image>();
         r.mode.perChannelPressed = Pressed(Btn(r.mode, "OnPerChannel", "Per channel"));
@@ -371,7 +372,7 @@ public class Scene
         Btn(r, "OnSaveCurveImage", "Save curve image");
         Back(r);
         LongText(SingleResult, Results, string.Empty);
-        Videos(HowTo, Results, Results, "How to import the filters");
+        Videos(HowTo, Results, Results, "How to import the filters", "Checking the levels");
 
         GenericExportScreen g = GenericExport;
         g.previousScreen = Results;

@@ -66,6 +66,9 @@ namespace PelroTix.Tests
             Assert.Equal(Locale.Active.EmptyName, Message("click LoginScreen.OnForgotPassword"));
             Assert.Equal(Locale.Active.SentEmail, Message($"set LoginScreen.username {email}", "click LoginScreen.OnForgotPassword"));
             Assert.Same(scene.Login, scene.Current); // sending the mail doesn't log in
+            Assert.Equal(Locale.Active.InvalidUsername, Message("set LoginScreen.username nobody@example.com", "click LoginScreen.OnForgotPassword"));
+            Run(Credentials(email, password)); // a refused request leaves the next login alone
+            WaitFor(() => scene.Current == scene.GettingStarted);
         }
 
         [Fact]
@@ -82,16 +85,11 @@ namespace PelroTix.Tests
             Assert.Equal(email, scene.Login.username.text);
             Assert.Equal(password, scene.Login.password.text);
 
-            // A new start of the app on the same data folder
-            Run("quit");
-            Host.Reset();
-            Scene again = Scene.Build(server.Root);
-            var commands = new Commands(again, output);
-            commands.Frames(3);
-            commands.Run("click WelcomeScreen.OnNext");
-            Assert.Same(again.Login, again.Current);
-            Assert.Equal(email, again.Login.username.text);
-            Assert.Equal(password, again.Login.password.text);
+            Restart();
+            Run("click WelcomeScreen.OnNext");
+            Assert.Same(scene.Login, scene.Current);
+            Assert.Equal(email, scene.Login.username.text);
+            Assert.Equal(password, scene.Login.password.text);
         }
 
         [Fact]
@@ -116,21 +114,25 @@ namespace PelroTix.Tests
         [Fact]
         public void ProcessingErrorShowsItsTextAndKeepsTheResultsClosed()
         {
-            LogIn();
-            Run("set SelectLayoutScreen.layouts Stereo", "click SelectLayoutScreen.OnNext", "set SelectMicrophoneScreen.microphones noise",
-                "click SelectMicrophoneScreen.LoadACMCalibration", "click SelectMicrophoneScreen.OnNextSlide",
-                "set MeasurementScreen.measurementDelay false");
+            MeasureStereo();
+            Run("yes", "set SaveMeasurementScreen.fileName den", "click SaveMeasurementScreen.OnSave");
+            EscapeToWelcome();
+            Run("click WelcomeScreen.OnNext", "click GettingStartedScreen.Continue", "click SelectLayoutScreen.OnNext",
+                "click SelectMicrophoneScreen.OnNextSlide", "set MeasurementScreen.measurementDelay false");
             File.WriteAllText(Path.Combine(folder, "server", "accounts.txt"), $"{email} changed elsewhere\n");
             for (int i = 0; i < 4; i++) // nearfield and MLP of both channels
             {
-                Run("click MeasurementScreen.OnStartMeasurement");
-                WaitFor(() => scene.Measurement.afterChannelPanel.gameObject.activeInHierarchy);
+                Measure();
                 Run("click MeasurementScreen.OnContinue");
             }
             WaitFor(() => Dialog != null);
             Assert.Equal(Locale.Active.WrongPassword, Dialog);
             Run("ok", "wait 1");
             Assert.Same(scene.Measurement, scene.Current);
+
+            EscapeToWelcome(); // The saved measurement has its filters: nothing is sent, and the old error doesn't stay
+            Run("click WelcomeScreen.OnLoadMeasurement", "set LoadMeasurementScreen.fileNames den");
+            WaitFor(() => scene.Current == scene.Results);
         }
 
         [Fact]

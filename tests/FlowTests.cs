@@ -48,13 +48,6 @@ namespace PelroTix.Tests
             WaitFor(() => scene.Current == next);
         }
 
-        void EscapeToWelcome()
-        {
-            for (int i = 0; i < 8 && scene.Current != scene.Welcome; i++)
-                Run("key Escape");
-            Assert.Same(scene.Welcome, scene.Current);
-        }
-
         [Fact]
         public void PresetLayoutWalksItsChannels()
         {
@@ -62,6 +55,19 @@ namespace PelroTix.Tests
             Assert.Equal("5.1", PlayerPrefs.GetString("layout"));
             Assert.Equal(new[] { FrontLeft, FrontRight, FrontCenter, ScreenLFE, SideLeft, SideRight }, scene.Measurement.channels);
             Assert.Equal("Front Left" + nearfield, Step);
+            for (int i = 0; i < 6; i++) // Both steps of Front Left, Front Right and Center
+            {
+                Measure();
+                if (i < 5)
+                    Run("click MeasurementScreen.OnContinue");
+            }
+            Run("click MeasurementScreen.OnRetry"); // The LFE has no nearfield step: Center's MLP step is measured again
+            Assert.Equal("Center" + mlp, Step);
+            WaitFor(() => scene.Measurement.afterChannelPanel.gameObject.activeInHierarchy);
+            Run("click MeasurementScreen.OnContinue");
+            Assert.Equal("LFE" + mlp, Step);
+            Run("click MeasurementScreen.OnBack");
+            Assert.Equal("Center" + mlp, Step);
         }
 
         [Fact]
@@ -226,17 +232,10 @@ namespace PelroTix.Tests
             Measure();
             Run("click MeasurementScreen.OnContinue");
             Measure();
-            Run("quit"); // The app stops halfway through the measurement, which leaves its recovery; started again, it backs it up
-            Host.Reset();
-            Host.DataPath = data;
-            Scene app = Scene.Build(server.Root);
-            var commands = new Commands(app, output);
-            foreach (string line in new[] { "click WelcomeScreen.OnLoadMeasurement", "click LoginScreen.OnLogin" })
-                commands.Run(line);
-            WaitFor(() => app.Current == app.LoadMeasurement);
-            foreach (string line in new[] { "click LoadMeasurementScreen.BackupRecovery", $"pick {export}/backup.mbm" })
-                commands.Run(line);
-            Assert.False(output.ToString().Contains("error:") || output.ToString().Contains("exception:"), output.ToString());
+            Restart(); // The app stops halfway through the measurement, which leaves its recovery; started again, it backs it up
+            Run("click WelcomeScreen.OnLoadMeasurement", "click LoginScreen.OnLogin");
+            WaitFor(() => scene.Current == scene.LoadMeasurement);
+            Run("click LoadMeasurementScreen.BackupRecovery", $"pick {export}/backup.mbm");
             TargetCurveGenerator[] backup = MeasurementFile.Read(Path.Combine(export, "backup.mbm"));
             Assert.Equal(new[] { FrontLeft, FrontRight }, backup.Select(x => x.Channel));
             Assert.NotEmpty(backup[0].NearField.Bands);
@@ -260,6 +259,29 @@ namespace PelroTix.Tests
             Assert.EndsWith(".log", log.Name);
             Assert.Contains("LoadMeasurementScreen", new StreamReader(log.Open()).ReadToEnd());
             Assert.Empty(Logs());
+        }
+
+        [Fact]
+        public void TraceLogsOfAnEarlierRunAreShared()
+        {
+            for (int i = 0; i < 8; i++)
+                Run("click WelcomeScreen.logo");
+            Restart();
+            LogInTo("OnLoadMeasurement", scene.LoadMeasurement);
+            Run("yes", $"pick {export}/traces.zip");
+            using ZipArchive zip = ZipFile.OpenRead(Path.Combine(export, "traces.zip"));
+            Assert.EndsWith(".log", Assert.Single(zip.Entries).Name);
+        }
+
+        [Fact]
+        public void ChoosingAVideoPlaysIt()
+        {
+            var video = scene.GettingStarted.video;
+            LogInTo("OnNext", scene.GettingStarted);
+            Assert.Equal("Getting started", video.clip.name);
+            Run("set GettingStartedScreen.videos.list 1");
+            Assert.Equal("Placing the microphone", video.clip.name);
+            Assert.True(video.isPlaying);
         }
 
         [Fact]

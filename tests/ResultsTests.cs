@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using PelroTix.Process;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace PelroTix.Tests
@@ -134,6 +135,9 @@ namespace PelroTix.Tests
             Assert.DoesNotContain(scene.Results.formats.options, x => x.text == "PelroTix Measurement");
 
             Run("wait 1"); // let the screen finish sliding in: the curve capture throws while it slides (reported fault)
+            Image[] points = scene.CurveCanvas.GetComponentsInChildren<Image>();
+            Assert.Equal(512, points.Length);
+            Assert.DoesNotContain(points, x => x.rectTransform.localPosition.y >= 0); // the leveled room curve isn't held at the top edge
             Run("click ResultsScreen.OnSaveCurveImage", $"pick {export}/curve.png");
             Assert.Equal("Saved as curve.png.", Dialog);
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 }, File.ReadAllBytes(Path.Combine(export, "curve.png")).Take(8));

@@ -24,9 +24,10 @@ namespace PelroTix.Tests
         protected readonly string folder = Directory.CreateTempSubdirectory("pelrotix-scene").FullName;
         protected readonly string data, export;
         protected readonly Server server;
-        protected readonly Scene scene;
+        protected Scene scene;
         protected readonly StringWriter output = new StringWriter();
-        readonly Commands commands;
+        Commands commands;
+        readonly bool stereoOnly;
         readonly Layout[] layouts = Layout.Layouts;
         readonly Layout defaultLayout = Layout.DefaultLayout;
 
@@ -37,8 +38,15 @@ namespace PelroTix.Tests
             File.WriteAllText(Path.Combine(accounts, "umik", serial + ".txt"), "\"Sens Factor =-1.2dB, SERNO: 7001234\"\n20 -1.5\n1000 0\n20000 2.25\n");
             var random = new Random(1);
             float[] noise = new float[48000 * 2];
+            double b0 = 0, b1 = 0, b2 = 0; // Pink noise: white noise through three low-pass stages
             for (int i = 0; i < noise.Length; i++)
-                noise[i] = (float)(random.NextDouble() - .5) * .2f;
+            {
+                double white = random.NextDouble() - .5;
+                b0 = .99765 * b0 + white * .099046;
+                b1 = .963 * b1 + white * .2965164;
+                b2 = .57 * b2 + white * 1.0526913;
+                noise[i] = (float)(b0 + b1 + b2 + white * .1848) * .1f;
+            }
             Directory.CreateDirectory(mics);
             WaveFile.Write(Path.Combine(mics, "noise.wav"), noise, 1, 48000);
             export = Directory.CreateDirectory(Path.Combine(folder, "export")).FullName;
@@ -50,9 +58,25 @@ namespace PelroTix.Tests
             Host.DataPath = data;
             Host.SetScreenSize(1080, 1920);
             MultiplatformMicrophone.Folder = mics;
+            this.stereoOnly = stereoOnly;
+            Start();
+        }
+
+        void Start()
+        {
             scene = Scene.Build(server.Root, stereoOnly);
             commands = new Commands(scene, output);
             commands.Frames(3);
+        }
+
+        /// <summary>
+        /// Quits the app and starts it again on the same data folder.
+        /// </summary>
+        protected void Restart()
+        {
+            Run("quit");
+            Host.Reset();
+            Start();
         }
 
         public void Dispose()
@@ -97,6 +121,16 @@ namespace PelroTix.Tests
         /// The text of the open message dialog, or null.
         /// </summary>
         protected string Dialog => scene.Dialog.gameObject.activeSelf ? scene.Dialog.message.text : null;
+
+        /// <summary>
+        /// Goes back screen by screen to the welcome screen.
+        /// </summary>
+        protected void EscapeToWelcome()
+        {
+            for (int i = 0; i < 12 && scene.Current != scene.Welcome; i++)
+                Run("key Escape");
+            Assert.Same(scene.Welcome, scene.Current);
+        }
 
         /// <summary>
         /// Logs in from the welcome screen and opens the layout selection.

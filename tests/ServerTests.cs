@@ -92,7 +92,7 @@ namespace PelroTix.Tests
                 UserHandling.UserHandlingPath = $"http://127.0.0.1:{((IPEndPoint)mute.LocalEndpoint).Port}/";
                 Stopwatch watch = Stopwatch.StartNew();
                 Assert.Equal(UserHandlingResult.ConnectionError, UserHandling.CheckCredentials(email, "secret"));
-                Assert.InRange(watch.Elapsed.TotalSeconds, 0.5, 3);
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0.5, 15); // after the 1 s time-out, not the default 20 s
             }
             finally { mute.Stop(); }
 

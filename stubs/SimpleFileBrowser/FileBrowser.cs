@@ -1,5 +1,6 @@
 // Stand-in for the Simple File Browser asset: a file dialog that stays open until the host
 // answers it with a path or a cancel, which runs the callback the dialog was opened with.
+using System;
 using System.Linq;
 
 namespace SimpleFileBrowser
@@ -36,6 +37,7 @@ namespace SimpleFileBrowser
 
         static OnSuccess onSuccess;
         static OnCancel onCancel;
+        static bool load;
 
         public static void SetFilters(bool showAllFilesFilter, params Filter[] filters) => Filters = filters;
 
@@ -44,29 +46,34 @@ namespace SimpleFileBrowser
 
         public static bool ShowSaveDialog(OnSuccess onSuccess, OnCancel onCancel, PickMode pickMode = PickMode.Files,
             bool allowMultiSelection = false, string initialPath = null, string initialFilename = null,
-            string title = "Save", string saveButtonText = "Save") => Show(onSuccess, onCancel, initialFilename, title);
+            string title = "Save", string saveButtonText = "Save") => Show(onSuccess, onCancel, initialFilename, title, false);
 
         public static bool ShowLoadDialog(OnSuccess onSuccess, OnCancel onCancel, PickMode pickMode = PickMode.Files,
             bool allowMultiSelection = false, string initialPath = null, string initialFilename = null,
-            string title = "Load", string loadButtonText = "Select") => Show(onSuccess, onCancel, initialFilename, title);
+            string title = "Load", string loadButtonText = "Select") => Show(onSuccess, onCancel, initialFilename, title, true);
 
-        static bool Show(OnSuccess success, OnCancel cancel, string initialFilename, string title)
+        static bool Show(OnSuccess success, OnCancel cancel, string initialFilename, string title, bool load)
         {
             if (IsOpen)
                 return false;
             onSuccess = success;
             onCancel = cancel;
+            FileBrowser.load = load;
             InitialFilename = initialFilename;
             Title = title;
             return true;
         }
 
-        /// <summary>Host entry: the user picked <paramref name="path"/> in the open dialog.</summary>
-        public static void Answer(string path)
+        /// <summary>Host entry: the user picked <paramref name="path"/> in the open dialog. A load dialog only offers the
+        /// files that one of its filters allows: false for another, and the dialog stays open.</summary>
+        public static bool Answer(string path)
         {
+            if (load && Filters.Length != 0 && !Filters.Any(f => f.extensions.Any(x => path.EndsWith(x, StringComparison.OrdinalIgnoreCase))))
+                return false;
             OnSuccess success = onSuccess;
             Close();
             success?.Invoke(new[] { path });
+            return true;
         }
 
         /// <summary>Host entry: the user cancelled the open dialog.</summary>

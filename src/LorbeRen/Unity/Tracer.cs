@@ -22,9 +22,9 @@ namespace LorbeRen.Unity
         /// </summary>
         public static void Stop()
         {
-            // Stop assumes that a trace is open; the callers check for the stream first.
-            trace.Close();
-            trace.Dispose();
+            // With no trace started in this run, there is nothing to close.
+            trace?.Close();
+            trace?.Dispose();
             // Clearing the field makes every log call and every Function entry skip its work from
             // now on.
             trace = null;

@@ -238,7 +238,7 @@ namespace PelroTix.Persistence
                 // Goes back to the listening-point step of the previous channel.
                 NearField = false;
             }
-            else if (channels[Channel] == ReferenceChannel.ScreenLFE && Channel == nearField.Length - 1)
+            else if (channels[Channel] == ReferenceChannel.ScreenLFE && Channel != 0)
                 --Channel;
             else
                 NearField = true;

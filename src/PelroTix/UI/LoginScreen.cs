@@ -178,10 +178,7 @@ namespace PelroTix.UI
                 if (result.Value == UserHandlingResult.OK || Pro)
                 {
                     if (emailSent)
-                    {
                         Slideshow.Instance.Error(Locale.Active.SentEmail);
-                        emailSent = false;
-                    }
                     else
                     {
                         loggedIn = true;
@@ -191,6 +188,7 @@ namespace PelroTix.UI
                 else
                     Slideshow.Instance.Error(Locale.GetEndpointError(result.Value));
                 result = null;
+                emailSent = false;
             }
 
             HandleTabbing();

@@ -393,6 +393,7 @@ namespace PelroTix.UI
         private void ProcessChannels()
         {
             using Function f = new Function();
+            canSlide = UserHandlingResult.OK;
             for (int i = 0; i < roomCurves.Length; i++)
             {
                 if (roomCurves[i].Filter == null)
