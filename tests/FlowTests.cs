@@ -71,6 +71,22 @@ namespace PelroTix.Tests
         }
 
         [Fact]
+        public void RecoveryContinuesPastTheLFE()
+        {
+            OpenMeasurement("5.1");
+            for (int i = 0; i < 8; i++) // Both steps of Front Left, Front Right and Center, the LFE's MLP and Surround Left's nearfield
+            {
+                Measure();
+                Run("click MeasurementScreen.OnContinue");
+            }
+            Assert.Equal("Surround Left" + mlp, Step);
+            Restart();
+            OpenMeasurement("5.1", true);
+            Assert.Contains("recovered", Dialog);
+            Assert.Equal("Surround Left" + mlp, Step);
+        }
+
+        [Fact]
         public void CustomLayoutSavesItsMaskAndChannels()
         {
             LogIn();

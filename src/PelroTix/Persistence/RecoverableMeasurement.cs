@@ -148,8 +148,10 @@ namespace PelroTix.Persistence
                 {
                     // Reads in measuring order: near field, then listening point. The first
                     // missing file throws and stops the loop, leaving Channel and NearField at the
-                    // next unmeasured step.
-                    nearField[i] = EQGenerator.FromCalibrationFile(GetFilePath(i, true));
+                    // next unmeasured step. A missing near-field file with its listening-point file
+                    // present is a screen LFE's step that Store skips, not the end of the recovery.
+                    if (File.Exists(GetFilePath(i, true)) || !File.Exists(GetFilePath(i, false)))
+                        nearField[i] = EQGenerator.FromCalibrationFile(GetFilePath(i, true));
                     // Advanced in the middle of the loop so a throw on the listening-point read
                     // leaves NearField false, meaning only that position remains.
                     NearField = false;
