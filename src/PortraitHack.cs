@@ -13,7 +13,7 @@ public class PortraitHack : MonoBehaviour
         // e.g. 1080 gives 972 high and 546 wide.
         if (!PlayerPrefs.HasKey(key))
         {
-            int height = Screen.height * 9 / 10;
+            int height = Screen.currentResolution.height * 9 / 10;
             Screen.SetResolution(height * 9 / 16, height, false);
             PlayerPrefs.SetInt(key, 1);
         }

@@ -90,6 +90,11 @@ namespace PelroTix.Tests
             Assert.Same(scene.Login, scene.Current);
             Assert.Equal(email, scene.Login.username.text);
             Assert.Equal(password, scene.Login.password.text);
+
+            Run("set LoginScreen.rememberLogin false", "click LoginScreen.OnLogin");
+            WaitFor(() => scene.Current == scene.GettingStarted);
+            Restart();
+            Assert.DoesNotContain(password, File.ReadAllText(Path.Combine(data, "prefs.txt"))); // Unticking forgets the login
         }
 
         [Fact]

@@ -161,6 +161,7 @@ namespace PelroTix.Tests
         {
             OpenMeasurement("Stereo");
             Measure();
+            Run("click MeasurementScreen.OnStopMeasurement"); // Nothing is running to stop
             Run("click MeasurementScreen.OnRetry"); // Measures the same step again at once
             Assert.False(scene.Measurement.afterChannelPanel.gameObject.activeSelf);
             Assert.Equal("Front Left" + nearfield, Step);

@@ -43,6 +43,8 @@ namespace PelroTix.Tests
             Run("no");
             // A single-file target: the root file is renamed to the configuration file
             Assert.Equal(new[] { "Configuration File.txt" }, Export("Equalizer APO", "apo"));
+            File.WriteAllText(Path.Combine(export, "apo", "old.txt"), "");
+            Assert.Equal(new[] { "Configuration File.txt" }, Export("Equalizer APO", "apo")); // Exporting again clears the folder
             // A file a channel: the root file holds the levels
             Assert.Equal(new[] { "Filters for Front Left.txt", "Filters for Front Right.txt", "Speaker Levels.txt" },
                 Export("AU N-Band EQ", "nband"));

@@ -38,10 +38,18 @@ namespace UnityEngine
         }
     }
 
+    public struct Resolution
+    {
+        public int height { get; set; }
+    }
+
     public static class Screen
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
+
+        /// <summary>The display's size, which resizing the window leaves alone.</summary>
+        public static Resolution currentResolution => new Resolution { height = 1080 };
 
         /// <summary>Resizes the window at once.</summary>
         public static void SetResolution(int width, int height, bool fullscreen)

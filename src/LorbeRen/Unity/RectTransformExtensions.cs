@@ -34,8 +34,8 @@ namespace LorbeRen.Unity
             // The full-screen capture is only needed until its pixels are copied out, so it is
             // destroyed right away.
             Object.Destroy(screenshot);
-            // The crop is returned without Apply, so its pixels are not yet uploaded to the GPU.
             crop.SetPixels(pixels);
+            crop.Apply();
             return crop;
         }
     }

@@ -75,7 +75,7 @@ namespace PelroTix.Persistence
             SimpleFileBrowser.FileBrowser.ShowSaveDialog(x =>
             {
                 // Only the first selected path is used.
-                File.Move(fileName, x[0]);
+                File.Move(fileName, x[0], true);
             },
                 () =>
                 {

@@ -63,8 +63,7 @@ namespace PelroTix.Process
         {
             using var tracer = new Tracer.Function(path, target, mode, allowedPeak, generic, progress);
 
-            // This overload does not call Setup, so progress texts are not updated during a path
-            // export.
+            Setup(target, mode, progress);
             Export(path, target, mode, allowedPeak, generic, Locale.Active, false);
         }
 

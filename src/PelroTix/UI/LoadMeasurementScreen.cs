@@ -125,7 +125,16 @@ namespace PelroTix.UI
 
         private void LoadFromFile(string fileName)
         {
-            measurementScreen.roomCurves = MeasurementFile.Read(Path.Combine(Application.persistentDataPath, fileName));
+            try
+            {
+                measurementScreen.roomCurves = MeasurementFile.Read(Path.Combine(Application.persistentDataPath, fileName));
+            }
+            catch (Exception e)
+            {
+                ErrorHandling.DumpException(e);
+                Slideshow.Instance.Error(Locale.Active.ProcessError);
+                return;
+            }
             resultsScreen.SaveFilePath = fileName;
             measurementScreen.ShowResults();
         }

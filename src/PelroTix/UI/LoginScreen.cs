@@ -161,6 +161,11 @@ namespace PelroTix.UI
                 PlayerPrefConsts.UpdateIfChanged("s011", username.text, string.Empty);
                 PlayerPrefConsts.UpdateIfChanged("s012", password.text, string.Empty);
             }
+            else if (!rememberLogin.isOn)
+            {
+                PlayerPrefConsts.UpdateIfChanged("s011", string.Empty, string.Empty);
+                PlayerPrefConsts.UpdateIfChanged("s012", string.Empty, string.Empty);
+            }
         }
 
         private void Awake()

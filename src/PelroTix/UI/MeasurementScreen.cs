@@ -240,6 +240,7 @@ namespace PelroTix.UI
             background.color = Color.white;
             averager.enabled = false;
             startIn = 0;
+            startsIn.SetActive(false);
             measurement.Cleanup();
             bool updateSave = PlayerPrefConsts.UpdateIfChanged("s001", measurementDelay.isOn ? 1 : 0, 1);
             if (updateSave)

@@ -148,7 +148,7 @@ namespace PelroTix.UI
                 if (SelectedDevice.mbTarget == PelroTixTarget.MobileMeasurement)
                 {
                     FileBrowser.SetFilters(false, new FileBrowser.Filter(Locale.Active.MBM, ".mbm"));
-                    FileBrowser.ShowSaveDialog((r) => File.Copy(Path.Combine(persistence, SaveFilePath), r[0]), null,
+                    FileBrowser.ShowSaveDialog((r) => File.Copy(Path.Combine(persistence, SaveFilePath), r[0], true), null,
                         FileBrowser.PickMode.Files, false, null, ShareHelper.GetFileName(SaveFilePath) + ".mbm", "Save", "Save");
                     return;
                 }
@@ -164,6 +164,8 @@ namespace PelroTix.UI
                     if (extensionIndex != -1)
                         targetFolder = Path.Combine(Path.GetDirectoryName(targetFolder), targetFolderName[..extensionIndex]);
                     Directory.CreateDirectory(targetFolder);
+                    foreach (string file in Directory.GetFiles(targetFolder))
+                        File.Delete(file);
 
                     string baseResult = Path.Combine(targetFolder, Locale.Active.ChannelFilePrefix + "." + filterSet.FileExtension);
                     progress.Do(() =>

@@ -129,6 +129,8 @@ namespace PelroTix.UI
         {
             using (new Function())
             {
+                // Nothing to stop when averaging is not running.
+                if (average == null) return;
                 // Too few frames means the run counts as failed and no result is raised.
                 if (AveragedFrames >= framesForResult) // Minimum sample count is met
                 {
@@ -157,9 +159,8 @@ namespace PelroTix.UI
 
             // Analyzing frame and converting results to decibels for the screen
             samples = GetFrame(samples[^4096..]);
-            // Integer division: a read of 8192 samples gives a gain of 2, and anything under 4096
-            // gives 0.
-            Gain(samples, x / 4096);
+            // A read of 8192 samples gives a gain of 2.
+            Gain(samples, x / 4096f);
             ConvertToDecibels(samples);
             return samples;
         }

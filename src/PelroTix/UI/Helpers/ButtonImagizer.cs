@@ -201,6 +201,12 @@ namespace PelroTix.UI.Helpers
                 {
                     unselected.SetActive(true);
                 }
+
+                if (image)
+                {
+                    image.transform.localScale = imageSize;
+                    image.color = imageColor;
+                }
             }
         }
     }

@@ -209,9 +209,8 @@ namespace PelroTix.UI.Helpers
                         { // Reserve each pixel
                             var pixel = new GameObject().AddComponent<Image>();
                             pixel.material = material;
-                            // Only two colours are defined, so more than two curves would index
-                            // past the end of the colour array.
-                            pixel.color = curveColors[curve];
+                            // Only two colours are defined, so further curves repeat them.
+                            pixel.color = curveColors[curve % curveColors.Length];
                             pixels[start + i] = pixel.rectTransform;
                             pixels[start + i].SetParent(placeholder.transform, false);
                             pixels[start + i].sizeDelta = Vector2.one;

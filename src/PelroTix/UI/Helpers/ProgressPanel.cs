@@ -46,8 +46,6 @@ namespace PelroTix.UI.Helpers
             using var tracer = new Tracer.Function();
 
             // Only one task runs at a time, and further calls are ignored while one is pending.
-            // The two-argument overload sets doAfter before reaching this check, so it still
-            // replaces the pending follow-up.
             if (task != null) return;
 
             // The action runs on a thread-pool thread, so it should not touch Unity objects.
@@ -69,6 +67,7 @@ namespace PelroTix.UI.Helpers
         {
             using var tracer = new Tracer.Function();
 
+            if (task != null) return;
             doAfter = after;
             Do(action);
         }
