@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using Cavern.Format;
+using PelroTix.Consts;
 using PelroTix.Example;
 using PelroTix.Persistence;
 using PelroTix.UI;
@@ -52,7 +53,7 @@ namespace PelroTix.Tests
         public void PresetLayoutWalksItsChannels()
         {
             OpenMeasurement("5.1");
-            Assert.Equal("5.1", PlayerPrefs.GetString("layout"));
+            Assert.Equal("5.1", PlayerPrefs.GetString(PlayerPrefConsts.layoutName));
             Assert.Equal(new[] { FrontLeft, FrontRight, FrontCenter, ScreenLFE, SideLeft, SideRight }, scene.Measurement.channels);
             Assert.Equal("Front Left" + nearfield, Step);
             for (int i = 0; i < 6; i++) // Both steps of Front Left, Front Right and Center
@@ -103,7 +104,7 @@ namespace PelroTix.Tests
             Run("ok", "set CustomLayoutScreen.center true", "set CustomLayoutScreen.lfe true", "set CustomLayoutScreen.topFrontsUpfiring true",
                 "click CustomLayoutScreen.OnNext");
             Assert.Equal(1 + 32 + 256, PlayerPrefs.GetInt("custom"));
-            Assert.Equal(32, PlayerPrefs.GetInt("s009"));
+            Assert.Equal(32, PlayerPrefs.GetInt(PlayerPrefConsts.upfiringChannelsName));
             Run("click SelectMicrophoneScreen.OnNextSlide");
             Assert.Equal(new[] { FrontCenter, ScreenLFE, TopFrontLeft, TopFrontRight }, scene.Measurement.channels);
             var steps = new List<string> { Step };
@@ -131,7 +132,7 @@ namespace PelroTix.Tests
             Assert.True(s.calibrationLoadedPanel.activeSelf && !s.calibrationSelectPanel.activeSelf);
             Assert.Equal("my mic", CalibrationFile.LoadCalibrationFile().Item1);
             Run("click SelectMicrophoneScreen.OnNextSlide", "click MeasurementScreen.OnBack"); // Both are kept when the screen comes back
-            Assert.Equal("quiet", PlayerPrefs.GetString("mic"));
+            Assert.Equal("quiet", PlayerPrefs.GetString(PlayerPrefConsts.inputDeviceName));
             Assert.Equal("Calibration: my mic", s.calibrationName.text);
             Run("click SelectMicrophoneScreen.ClearCalibration");
             Assert.False(File.Exists(saved));
@@ -204,7 +205,7 @@ namespace PelroTix.Tests
             Assert.True(scene.Settings.measurementDelay.isOn);
             Run("set SettingsScreen.measurementDelay false", "click SettingsScreen.OnSave");
             Assert.Same(scene.Welcome, scene.Current);
-            Assert.Equal(0, PlayerPrefs.GetInt("s001", 1));
+            Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefConsts.measurementDelayName, PlayerPrefConsts.measurementDelayDefault));
             Run("click WelcomeScreen.OnNext", "click GettingStartedScreen.Continue", "click SelectLayoutScreen.OnNext",
                 "click SelectMicrophoneScreen.OnNextSlide");
             Assert.False(m.measurementDelay.isOn);

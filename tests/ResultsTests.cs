@@ -2,6 +2,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using PelroTix.Consts;
 using PelroTix.Process;
 using UnityEngine;
 using UnityEngine.UI;
@@ -80,7 +81,7 @@ namespace PelroTix.Tests
         [Fact]
         public void GenericExportUsesAndRemembersItsSettings()
         {
-            PlayerPrefs.SetFloat("s005", 7); // A band count chosen in an earlier session
+            PlayerPrefs.SetFloat(PlayerPrefConsts.genericEQNumBandsName, 7); // A band count chosen in an earlier session
             MeasureStereo();
             Run("no", "set ResultsScreen.formats Generic", "click ResultsScreen.OnExport");
             var g = scene.GenericExport;
@@ -91,7 +92,8 @@ namespace PelroTix.Tests
                 "set GenericExportScreen.numberOfBands 4", "set GenericExportScreen.maxQ 8", "click GenericExportScreen.OnExport",
                 $"pick {export}/generic.txt");
             Assert.Contains("Filters for Front Left.txt", Saved("generic"));
-            Assert.Equal(new[] { 3f, 6, 10, 4, 8 }, new[] { "s002", "s003", "s004", "s005", "s006" }.Select(x => PlayerPrefs.GetFloat(x)));
+            Assert.Equal(new[] { 3f, 6, 10, 4, 8 }, new[] { PlayerPrefConsts.genericEQMaxBoostName, PlayerPrefConsts.genericEQMaxCutName, PlayerPrefConsts.genericEQGainRoundingName,
+                PlayerPrefConsts.genericEQNumBandsName, PlayerPrefConsts.genericEQMaxQName }.Select(x => PlayerPrefs.GetFloat(x)));
             // 4 filters, gains rounded to 1 dB, within the 6 dB cut and 3 dB boost
             double[] gains = File.ReadAllLines(Path.Combine(export, "generic", "Filters for Front Left.txt"))
                 .Select(x => double.Parse(Regex.Match(x, @"Gain (\S+) dB").Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
@@ -148,9 +150,9 @@ namespace PelroTix.Tests
         [Fact]
         public void RemembersTheModeAndTheCalibratedTarget()
         {
-            PlayerPrefs.SetInt("s013", (int)FilterGenerationMode.unifiedSoundField);
-            PlayerPrefs.SetInt("s007", 4);
-            PlayerPrefs.SetInt("s008", 10);
+            PlayerPrefs.SetInt(PlayerPrefConsts.filteringMode, (int)FilterGenerationMode.unifiedSoundField);
+            PlayerPrefs.SetInt(PlayerPrefConsts.exportUncalName, 4);
+            PlayerPrefs.SetInt(PlayerPrefConsts.exportCalName, 10);
             MeasureStereo();
             Run("no");
             var mode = scene.Results.mode;
@@ -163,16 +165,16 @@ namespace PelroTix.Tests
             Assert.True(mode.perChannelPressed.gameObject.activeSelf);
             Assert.False(mode.unifiedSoundFieldPressed.gameObject.activeSelf);
             Run("click ResultsScreen.OnHowTo");
-            Assert.Equal((int)FilterGenerationMode.perChannel, PlayerPrefs.GetInt("s013"));
-            Assert.Equal(6, PlayerPrefs.GetInt("s008"));
-            Assert.Equal(4, PlayerPrefs.GetInt("s007"));
+            Assert.Equal((int)FilterGenerationMode.perChannel, PlayerPrefs.GetInt(PlayerPrefConsts.filteringMode));
+            Assert.Equal(6, PlayerPrefs.GetInt(PlayerPrefConsts.exportCalName));
+            Assert.Equal(4, PlayerPrefs.GetInt(PlayerPrefConsts.exportUncalName));
         }
 
         [Fact]
         public void RemembersTheUncalibratedTargetApart()
         {
-            PlayerPrefs.SetInt("s007", 4);
-            PlayerPrefs.SetInt("s008", 10);
+            PlayerPrefs.SetInt(PlayerPrefConsts.exportUncalName, 4);
+            PlayerPrefs.SetInt(PlayerPrefConsts.exportCalName, 10);
             LogIn();
             Run("set SelectLayoutScreen.layouts Stereo", "click SelectLayoutScreen.OnNext", "set SelectMicrophoneScreen.microphones noise",
                 "click SelectMicrophoneScreen.OnNextSlide");
@@ -181,8 +183,8 @@ namespace PelroTix.Tests
             Assert.Equal(4, scene.Results.formats.value); // the uncalibrated list's choice
 
             Run("set ResultsScreen.formats 6", "click ResultsScreen.OnHowTo");
-            Assert.Equal(6, PlayerPrefs.GetInt("s007"));
-            Assert.Equal(10, PlayerPrefs.GetInt("s008"));
+            Assert.Equal(6, PlayerPrefs.GetInt(PlayerPrefConsts.exportUncalName));
+            Assert.Equal(10, PlayerPrefs.GetInt(PlayerPrefConsts.exportCalName));
             Run("click HowToScreen.OnBack", "no");
             Assert.Equal(6, scene.Results.formats.value);
         }

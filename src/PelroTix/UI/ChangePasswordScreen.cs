@@ -86,7 +86,7 @@ namespace PelroTix.UI
             {
                 if (result == UserHandlingResult.Success)
                 {
-                    PlayerPrefConsts.UpdateIfChanged("s012", string.Empty, string.Empty);
+                    PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.password, string.Empty, string.Empty);
                     // Wipe the old password
                     loginScreen.Logout();
                     // If you change your password, then you were logged in to change it

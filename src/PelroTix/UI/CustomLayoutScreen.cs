@@ -1,3 +1,4 @@
+using PelroTix.Consts;
 using UnityEngine;
 using UnityEngine.UI;
 using LorbeRen.Unity;
@@ -96,7 +97,7 @@ namespace PelroTix.UI
             // The chosen layout is saved before login, so it is kept whichever way login goes.
             PlayerPrefs.SetInt("custom", mask);
             // Upfiring flags use the same bits as their base channels
-            PlayerPrefs.SetInt("s009", (topFrontsUpfiring.isOn ? 32 : 0) + (topSidesUpfiring.isOn ? 64 : 0) + (topRearsUpfiring.isOn ? 128 : 0));
+            PlayerPrefs.SetInt(PlayerPrefConsts.upfiringChannelsName, (topFrontsUpfiring.isOn ? 32 : 0) + (topSidesUpfiring.isOn ? 64 : 0) + (topRearsUpfiring.isOn ? 128 : 0));
             // Login decides whether to go on to microphone selection or back to the previous
             // screen.
             loginScreen.Login(previousScreen, selectMicrophoneScreen);
@@ -153,7 +154,7 @@ namespace PelroTix.UI
             centerHeight.isOn = (channels & 512) != 0;
             voiceOfGod.isOn = (channels & 1024) != 0;
             // Upfiring flags use the same bits as their base channels
-            channels = PlayerPrefs.GetInt("s009", 0);
+            channels = PlayerPrefs.GetInt(PlayerPrefConsts.upfiringChannelsName, PlayerPrefConsts.upfiringChannelsDefault);
             topFrontsUpfiring.isOn = (channels & 32) != 0;
             topSidesUpfiring.isOn = (channels & 64) != 0;
             topRearsUpfiring.isOn = (channels & 128) != 0;

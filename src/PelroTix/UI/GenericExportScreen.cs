@@ -79,12 +79,12 @@ namespace PelroTix.UI
         internal override void OnSlideIn()
         {
             using var _ = new Tracer.Function();
-            maxBoost.value = PlayerPrefs.GetFloat("s002", 2);
-            maxCut.value = PlayerPrefs.GetFloat("s003", 4);
+            maxBoost.value = PlayerPrefs.GetFloat(PlayerPrefConsts.genericEQMaxBoostName, PlayerPrefConsts.genericEQMaxBoostDefault);
+            maxCut.value = PlayerPrefs.GetFloat(PlayerPrefConsts.genericEQMaxCutName, PlayerPrefConsts.genericEQMaxCutDefault);
             // The stored value is in tenths; the default of 5 gives a gain rounding of 0.5.
-            gainRounding.value = PlayerPrefs.GetFloat("s004", 5);
-            numberOfBands.value = PlayerPrefs.GetFloat("s005", 10);
-            maxQ.value = PlayerPrefs.GetFloat("s006", 20);
+            gainRounding.value = PlayerPrefs.GetFloat(PlayerPrefConsts.genericEQGainRoundingName, PlayerPrefConsts.genericEQGainRoundingDefault);
+            numberOfBands.value = PlayerPrefs.GetFloat(PlayerPrefConsts.genericEQNumBandsName, PlayerPrefConsts.genericEQNumBandsDefault);
+            maxQ.value = PlayerPrefs.GetFloat(PlayerPrefConsts.genericEQMaxQName, PlayerPrefConsts.genericEQMaxQDefault);
             haptics = true;
         }
 
@@ -94,11 +94,11 @@ namespace PelroTix.UI
             haptics = false;
             // A single | is used so that every setting gets updated, and Save runs when any of
             // them changed.
-            if (PlayerPrefConsts.UpdateIfChanged("s002", maxBoost.value, 2) |
-                PlayerPrefConsts.UpdateIfChanged("s003", maxCut.value, 4) |
-                PlayerPrefConsts.UpdateIfChanged("s004", gainRounding.value, 5) |
-                PlayerPrefConsts.UpdateIfChanged("s005", numberOfBands.value, 10) |
-                PlayerPrefConsts.UpdateIfChanged("s006", maxQ.value, 20))
+            if (PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.genericEQMaxBoostName, maxBoost.value, PlayerPrefConsts.genericEQMaxBoostDefault) |
+                PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.genericEQMaxCutName, maxCut.value, PlayerPrefConsts.genericEQMaxCutDefault) |
+                PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.genericEQGainRoundingName, gainRounding.value, PlayerPrefConsts.genericEQGainRoundingDefault) |
+                PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.genericEQNumBandsName, numberOfBands.value, PlayerPrefConsts.genericEQNumBandsDefault) |
+                PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.genericEQMaxQName, maxQ.value, PlayerPrefConsts.genericEQMaxQDefault))
                 PlayerPrefs.Save();
         }
 

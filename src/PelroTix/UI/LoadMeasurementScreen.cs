@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Cavern.Channels;
+using PelroTix.Consts;
 using PelroTix.Language;
 using PelroTix.Persistence;
 using SimpleFileBrowser;
@@ -73,7 +74,7 @@ namespace PelroTix.UI
         public void BackupRecovery()
         {
             using var _ = new Tracer.Function();
-            ReferenceChannel[] channels = PlayerPrefs.GetString("layout", string.Empty).GetLayoutByName().Channels;
+            ReferenceChannel[] channels = PlayerPrefs.GetString(PlayerPrefConsts.layoutName, string.Empty).GetLayoutByName().Channels;
             var recovery = new RecoverableMeasurement(channels.Length, true);
             var generators = recovery.GetGenerators(channels, CalibrationFile.CalibrationFileExists);
             string saveFilePath = Path.Combine(Application.persistentDataPath, "backup.mbm");

@@ -141,12 +141,12 @@ namespace PelroTix.UI
         {
             using Function f = new Function();
             SetupTabbing(OnLogin, username.gameObject, password.gameObject);
-            rememberLogin.isOn = PlayerPrefs.GetInt("s010", 1) != 0;
+            rememberLogin.isOn = PlayerPrefs.GetInt(PlayerPrefConsts.rememberLogin, PlayerPrefConsts.rememberLoginDefault) != 0;
 
             if (rememberLogin.isOn)
             {
-                username.text = PlayerPrefs.GetString("s011", string.Empty);
-                password.text = PlayerPrefs.GetString("s012", string.Empty);
+                username.text = PlayerPrefs.GetString(PlayerPrefConsts.username, string.Empty);
+                password.text = PlayerPrefs.GetString(PlayerPrefConsts.password, string.Empty);
             }
         }
 
@@ -154,17 +154,17 @@ namespace PelroTix.UI
         internal override void OnSlideOut()
         {
             using Function f = new Function();
-            PlayerPrefConsts.UpdateIfChanged("s010", rememberLogin.isOn ? 1 : 0, 1);
+            PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.rememberLogin, rememberLogin.isOn ? 1 : 0, PlayerPrefConsts.rememberLoginDefault);
 
             if (loggedIn && rememberLogin.isOn)
             {
-                PlayerPrefConsts.UpdateIfChanged("s011", username.text, string.Empty);
-                PlayerPrefConsts.UpdateIfChanged("s012", password.text, string.Empty);
+                PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.username, username.text, string.Empty);
+                PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.password, password.text, string.Empty);
             }
             else if (!rememberLogin.isOn)
             {
-                PlayerPrefConsts.UpdateIfChanged("s011", string.Empty, string.Empty);
-                PlayerPrefConsts.UpdateIfChanged("s012", string.Empty, string.Empty);
+                PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.username, string.Empty, string.Empty);
+                PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.password, string.Empty, string.Empty);
             }
         }
 

@@ -224,12 +224,12 @@ namespace PelroTix.UI
             timer.text = string.Empty;
 
             if (channels == null)
-                channels = LayoutExtensions.GetLayoutByName(PlayerPrefs.GetString("layout", string.Empty)).Channels;
+                channels = LayoutExtensions.GetLayoutByName(PlayerPrefs.GetString(PlayerPrefConsts.layoutName, string.Empty)).Channels;
             measurement = new RecoverableMeasurement(channels.Length, false);
             if (measurement.Status != RecoverableMeasurement.RecoveryStatus.NoRecovery)
                 Slideshow.Instance.Error(measurement.StatusText);
             OnNextChannel();
-            measurementDelay.isOn = PlayerPrefs.GetInt("s001", 1) != 0;
+            measurementDelay.isOn = PlayerPrefs.GetInt(PlayerPrefConsts.measurementDelayName, PlayerPrefConsts.measurementDelayDefault) != 0;
         }
 
         // Push preferences out.
@@ -242,7 +242,7 @@ namespace PelroTix.UI
             startIn = 0;
             startsIn.SetActive(false);
             measurement.Cleanup();
-            bool updateSave = PlayerPrefConsts.UpdateIfChanged("s001", measurementDelay.isOn ? 1 : 0, 1);
+            bool updateSave = PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.measurementDelayName, measurementDelay.isOn ? 1 : 0, PlayerPrefConsts.measurementDelayDefault);
             if (updateSave)
                 PlayerPrefs.Save();
         }
@@ -347,7 +347,7 @@ namespace PelroTix.UI
             if (measurement.Done)
             {
                 roomCurves = measurement.GetGenerators(channels, calibration != null);
-                int upfirings = PlayerPrefs.GetInt("s009", 0);
+                int upfirings = PlayerPrefs.GetInt(PlayerPrefConsts.upfiringChannelsName, PlayerPrefConsts.upfiringChannelsDefault);
                 roomCurves.SetUpfirings(upfirings);
             }
 

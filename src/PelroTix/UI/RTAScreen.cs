@@ -5,6 +5,7 @@ namespace PelroTix.UI
     using Cavern.QuickEQ.Equalization;
     using Cavern.QuickEQ.Utilities;
     using Cavern.Utilities;
+    using PelroTix.Consts;
     using PelroTix.Language;
     using System;
     using UnityEngine;
@@ -150,7 +151,7 @@ namespace PelroTix.UI
         {
             using (new Tracer.Function())
             {
-                String device = PlayerPrefs.GetString("mic", String.Empty);
+                String device = PlayerPrefs.GetString(PlayerPrefConsts.inputDeviceName, String.Empty);
                 String[] devices = MultiplatformMicrophone.devices;
                 // Cleared first so that a saved device which is no longer connected falls back to
                 // the default microphone.

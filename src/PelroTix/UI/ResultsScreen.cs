@@ -234,7 +234,7 @@ namespace PelroTix.UI
             formats.ClearOptions();
             formats.AddOptions(devices.Targets.Select(x => new Dropdown.OptionData(x.Item1)).ToList());
 
-            formats.value = roomCurves[0].Calibrated ? PlayerPrefs.GetInt("s008", 0) : PlayerPrefs.GetInt("s007", 0);
+            formats.value = roomCurves[0].Calibrated ? PlayerPrefs.GetInt(PlayerPrefConsts.exportCalName, PlayerPrefConsts.exportCalDefault) : PlayerPrefs.GetInt(PlayerPrefConsts.exportUncalName, PlayerPrefConsts.exportUncalDefault);
         }
 
         /// <inheritdoc/>
@@ -248,15 +248,15 @@ namespace PelroTix.UI
                 Slideshow.Instance.Question("Do you want to save this measurement?", OnSaveMeasurement);
             saveButtonText.text = SaveFilePath == null ? Locale.Active.Save : Locale.Active.Delete;
 
-            mode.mode = (FilterGenerationMode)PlayerPrefs.GetInt("s013", 2);
+            mode.mode = (FilterGenerationMode)PlayerPrefs.GetInt(PlayerPrefConsts.filteringMode, PlayerPrefConsts.filteringModeDefault);
         }
 
         /// <inheritdoc/>
         internal override void OnSlideOut()
         {
             using Function f = new Function();
-            if ((measurementScreen.roomCurves[0].Calibrated ? PlayerPrefConsts.UpdateIfChanged("s008", formats.value, 0)
-                 : PlayerPrefConsts.UpdateIfChanged("s007", formats.value, 0)) | PlayerPrefConsts.UpdateIfChanged("s013", (int)mode.mode, 2))
+            if ((measurementScreen.roomCurves[0].Calibrated ? PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.exportCalName, formats.value, PlayerPrefConsts.exportCalDefault)
+                 : PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.exportUncalName, formats.value, PlayerPrefConsts.exportUncalDefault)) | PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.filteringMode, (int)mode.mode, PlayerPrefConsts.filteringModeDefault))
                 PlayerPrefs.Save();
         }
 

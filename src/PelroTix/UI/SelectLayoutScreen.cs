@@ -1,5 +1,6 @@
 namespace PelroTix.UI
 {
+    using PelroTix.Consts;
     using PelroTix.Language;
     using PelroTix.Models;
     using System;
@@ -56,19 +57,19 @@ namespace PelroTix.UI
                 // 128-channel entry comes after the last layout and exists only for Pro users.
                 if (layouts.value == 0)
                 { // Custom
-                    PlayerPrefs.SetString("layout", "custom");
+                    PlayerPrefs.SetString(PlayerPrefConsts.layoutName, "custom");
                     Slideshow.Instance.NextSlide(customLayoutScreen);
                 }
                 else if (layouts.value == (Layout.Layouts.Length + 1))
                 { // 128 channels
-                    PlayerPrefs.SetString("layout", "128ch");
+                    PlayerPrefs.SetString(PlayerPrefConsts.layoutName, "128ch");
                     Slideshow.Instance.NextSlide(massivelyMultichannelScreen);
                 }
                 else
                 {
                     // The dropdown index minus one gives the layout index, because Custom is
                     // prepended at index 0.
-                    PlayerPrefs.SetString("layout", Layout.Layouts[layouts.value - 1].Name);
+                    PlayerPrefs.SetString(PlayerPrefConsts.layoutName, Layout.Layouts[layouts.value - 1].Name);
                     loginScreen.Login(previousScreen, selectMicrophoneScreen);
                 }
             }
@@ -111,7 +112,7 @@ namespace PelroTix.UI
                 { // Initialize with previously used options
                     // The saved layout name is turned back into a dropdown index; an empty string
                     // is the value used when nothing has been saved.
-                    layouts.value = Layout.GetLayoutIndexByName(PlayerPrefs.GetString("layout", String.Empty));
+                    layouts.value = Layout.GetLayoutIndexByName(PlayerPrefs.GetString(PlayerPrefConsts.layoutName, String.Empty));
                 }
             }
         }

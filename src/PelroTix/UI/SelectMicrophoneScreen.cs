@@ -181,7 +181,7 @@ namespace PelroTix.UI
                 gainBar.enabled = false;
                 reader.enabled = false;
                 // Saves to disk only when the saved microphone name actually changed.
-                if (PlayerPrefConsts.UpdateIfChanged("mic", reader.deviceName, string.Empty)) PlayerPrefs.Save();
+                if (PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.inputDeviceName, reader.deviceName, string.Empty)) PlayerPrefs.Save();
             }
         }
 
@@ -196,7 +196,7 @@ namespace PelroTix.UI
                 try
                 {
                     var options = MultiplatformMicrophone.devices.Prepend(Locale.Active.DefaultMic).ToList();
-                    string current = PlayerPrefs.GetString("mic", string.Empty);
+                    string current = PlayerPrefs.GetString(PlayerPrefConsts.inputDeviceName, string.Empty);
                     microphones.AddOptions(options);
 
                     // Selects the saved microphone; if it is no longer present, the dropdown keeps

@@ -1,5 +1,6 @@
 namespace PelroTix.UI
 {
+    using PelroTix.Consts;
     using UnityEngine;
     using UnityEngine.UI;
     using LorbeRen.Unity;
@@ -24,7 +25,7 @@ namespace PelroTix.UI
             using (new Tracer.Function())
             {
                 // 1 means the delay is on; the default in OnSlideIn is also on.
-                PlayerPrefs.SetInt("s001", measurementDelay.isOn ? 1 : 0);
+                PlayerPrefs.SetInt(PlayerPrefConsts.measurementDelayName, measurementDelay.isOn ? 1 : 0);
                 PlayerPrefs.Save();
                 Slideshow.Instance.PreviousSlide();
             }
@@ -38,7 +39,7 @@ namespace PelroTix.UI
             using (new Tracer.Function())
             {
                 // With no saved value, the default of 1 turns the delay on.
-                measurementDelay.isOn = PlayerPrefs.GetInt("s001", 1) != 0;
+                measurementDelay.isOn = PlayerPrefs.GetInt(PlayerPrefConsts.measurementDelayName, PlayerPrefConsts.measurementDelayDefault) != 0;
             }
         }
 
