@@ -78,8 +78,7 @@ namespace PelroTix.UI
             var recovery = new RecoverableMeasurement(channels.Length, true);
             var generators = recovery.GetGenerators(channels, CalibrationFile.CalibrationFileExists);
             string saveFilePath = Path.Combine(Application.persistentDataPath, "backup.mbm");
-            // saveFilePath is already absolute, so Path.Combine returns it unchanged.
-            MeasurementFile.Save(generators, Path.Combine(Application.persistentDataPath, saveFilePath));
+            MeasurementFile.Save(generators, saveFilePath);
             ShareHelper.Share(saveFilePath);
         }
 

@@ -242,8 +242,7 @@ namespace PelroTix.UI
             startIn = 0;
             startsIn.SetActive(false);
             measurement.Cleanup();
-            bool updateSave = PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.measurementDelayName, measurementDelay.isOn ? 1 : 0, PlayerPrefConsts.measurementDelayDefault);
-            if (updateSave)
+            if (PlayerPrefConsts.UpdateIfChanged(PlayerPrefConsts.measurementDelayName, measurementDelay.isOn ? 1 : 0, PlayerPrefConsts.measurementDelayDefault))
                 PlayerPrefs.Save();
         }
 
@@ -347,8 +346,7 @@ namespace PelroTix.UI
             if (measurement.Done)
             {
                 roomCurves = measurement.GetGenerators(channels, calibration != null);
-                int upfirings = PlayerPrefs.GetInt(PlayerPrefConsts.upfiringChannelsName, PlayerPrefConsts.upfiringChannelsDefault);
-                roomCurves.SetUpfirings(upfirings);
+                roomCurves.SetUpfirings(PlayerPrefs.GetInt(PlayerPrefConsts.upfiringChannelsName, PlayerPrefConsts.upfiringChannelsDefault));
             }
 
             SetUIState(true);

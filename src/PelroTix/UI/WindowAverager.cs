@@ -155,12 +155,12 @@ namespace PelroTix.UI
             // Getting the samples
             var samples = microphoneReader.ForceRead();
             // The length is kept before the block is cut, for the gain below.
-            int x = samples.Length;
+            int length = samples.Length;
 
             // Analyzing frame and converting results to decibels for the screen
             samples = GetFrame(samples[^4096..]);
             // A read of 8192 samples gives a gain of 2.
-            Gain(samples, x / 4096f);
+            Gain(samples, length / 4096f);
             ConvertToDecibels(samples);
             return samples;
         }

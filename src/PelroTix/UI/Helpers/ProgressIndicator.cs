@@ -64,8 +64,8 @@ namespace PelroTix.UI.Helpers
             {
                 // Percentage threshold at which marker i fills, using integer division. With 3
                 // markers the thresholds are 33, 66 and 100.
-                var percentPerMarker = (i + 1) * 100 / markers.Length;
-                markers[i].sprite = value >= percentPerMarker ? yes : no;
+                var threshold = (i + 1) * 100 / markers.Length;
+                markers[i].sprite = value >= threshold ? yes : no;
             }
         }
 
