@@ -44,28 +44,14 @@ namespace PelroTix.UI
                 if (index == files.Count - 1)
                 {
                     FileBrowser.SetFilters(false, new FileBrowser.Filter(Locale.Active.MBM, ".mbm"));
-                    FileBrowser.ShowLoadDialog(x =>
-                    {
-                        try
-                        {
-                            // Only the first selected path is read.
-                            measurementScreen.roomCurves = MeasurementFile.Read(x[0]);
-                        }
-                        catch (Exception e)
-                        {
-                            ErrorHandling.DumpException(e);
-                            Slideshow.Instance.Error(Locale.Active.ProcessError);
-                            return;
-                        }
-                        // An outside file gets no save path, so results are not written back over
-                        // it.
-                        resultsScreen.SaveFilePath = null;
-                        measurementScreen.ShowResults();
-                    }, () => fileNames.value = 0, title: "Load", loadButtonText: "Select");
+                    // Only the first selected path is read. An outside file gets no save path, so
+                    // results are not written back over it.
+                    FileBrowser.ShowLoadDialog(x => LoadFromFile(x[0], null),
+                        () => fileNames.value = 0, title: "Load", loadButtonText: "Select");
                     return;
                 }
                 else if (index != 0)
-                    LoadFromFile(files[index] + ".mbm");
+                    LoadFromFile(Path.Combine(Application.persistentDataPath, files[index] + ".mbm"), files[index] + ".mbm");
         }
 
         /// <summary>
@@ -123,11 +109,11 @@ namespace PelroTix.UI
 
         private List<string> files;
 
-        private void LoadFromFile(string fileName)
+        private void LoadFromFile(string path, string saveFilePath)
         {
             try
             {
-                measurementScreen.roomCurves = MeasurementFile.Read(Path.Combine(Application.persistentDataPath, fileName));
+                measurementScreen.roomCurves = MeasurementFile.Read(path);
             }
             catch (Exception e)
             {
@@ -135,7 +121,7 @@ namespace PelroTix.UI
                 Slideshow.Instance.Error(Locale.Active.ProcessError);
                 return;
             }
-            resultsScreen.SaveFilePath = fileName;
+            resultsScreen.SaveFilePath = saveFilePath;
             measurementScreen.ShowResults();
         }
     }
